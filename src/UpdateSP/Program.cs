@@ -11,6 +11,7 @@ namespace UpdateSP {
                 Log.writeLog(DateTime.Now.ToString(), log);
 
                 processBDGeneral();
+                process();
 
                 Log.writeLog(DateTime.Now.ToString(), log);
             }
@@ -32,6 +33,7 @@ namespace UpdateSP {
 
             SQL.ExecuteSP(NameBD, readySP);
             logSucess.Add($"{NameBD} Update successful");
+            Log.writeLog(logSucess, log);
         }
 
         static void process() {
