@@ -16,7 +16,7 @@ namespace UpdateSP {
             var nodo = xDocument.SelectSingleNode(path);
 
             if (nodo != null && nodo.Attributes.Count > 0) {
-                return nodo.SelectSingleNode("./@value").Value.ToString();
+                return nodo.SelectSingleNode("./@value").Value;
             }
 
             return "";

@@ -84,12 +84,10 @@ namespace UpdateSP {
         }
 
         public string GetResourceTextFile(string nameTextFile) {
-            string result = string.Empty;
             using (Stream stream = this.GetType().Assembly.
                        GetManifestResourceStream(nameTextFile)) {
                 using (StreamReader sr = new StreamReader(stream)) {
-                    result = sr.ReadToEnd();
-                    return result;
+                    return sr.ReadToEnd();
                 }
             }
         }
